@@ -2,6 +2,7 @@ using CTrue.FsConnect;
 using CTrue.FsConnect.Managers;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
@@ -30,7 +31,7 @@ namespace FsConnectService
     public class PlaneController : ApiController
     {
         private const int CurrentVersionCode = 1;
-        private const string VersionUrl = "https://updates.example/server-version.json?alt=media&token=YOUR_ACCESS_TOKEN";
+        private static string VersionUrl => ConfigurationManager.AppSettings["VersionUrl"];
        
         [HttpGet]
         [Route("checkUpdate")]
