@@ -53,10 +53,7 @@ namespace FsConnectService {
     public double verticalSpeedBug;
     [SimVar(Name = "AUTOPILOT FLIGHT LEVEL CHANGE")]
     public bool flcOn;
-    /// <summary>
-    /// Reads the vertical hold value again, in knots rather than feet per minute.
-    /// </summary>
-    [SimVar(NameId = FsSimVar.AutopilotVerticalHoldValue, UnitId = FsUnit.Knot)]
+    [SimVar(NameId = FsSimVar.AutopilotAirspeedHoldVar, UnitId = FsUnit.Knot)]
     public double airSpeed;
     [SimVar(NameId = FsSimVar.AutopilotBackcourseOn)]
     public bool backCourseOn;
