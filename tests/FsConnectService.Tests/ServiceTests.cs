@@ -76,7 +76,6 @@ namespace FsConnectService.Tests
         [Fact]
         public void AiPool_DropsAircraftUnseenForFiveSeconds()
         {
-            var removed = Stopwatch.StartNew();
             _service.WriteState(User);
             try
             {
