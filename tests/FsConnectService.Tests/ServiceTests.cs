@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -163,6 +165,10 @@ namespace FsConnectService.Tests
                 WorkingDirectory = Path.GetTempPath()
             };
             start.EnvironmentVariables.Remove("FSCONNECT_STATE");
+            // Mono's self-host binds 7788 without SO_REUSEADDR: it can't start while an earlier run's connections wait out TIME_WAIT.
+            for (int i = 0; i < 90 && IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                     .Any(c => c.LocalEndPoint.Port == 7788 && c.State == TcpState.TimeWait); i++)
+                Thread.Sleep(1000);
             using (var service = Process.Start(start))
             {
                 string output = "", line;
