@@ -31,9 +31,9 @@ namespace FsConnectService
                     server.OpenAsync().Wait();
                     PrintHeader();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    Console.WriteLine("Error: Please run as Administrator to bind port 7788.");
+                    Console.WriteLine("Error: Please run as Administrator to bind port 7788. " + ex.GetBaseException().Message);
                 }
 
                 

@@ -59,7 +59,7 @@ namespace FsConnectService {
     public bool backCourseOn;
     [SimVar(NameId = FsSimVar.AutopilotApproachOn)]
     public bool approachOn;
-    [SimVar(NameId = FsSimVar.GpsTrueRequirementForFlightPlan)]
+    [SimVar(NameId = FsSimVar.AutopilotFlightDirectorActive)]
     public bool flightDirectOn;
     [SimVar(NameId = FsSimVar.GpsFlightPlanFdActive)]
     public bool toggleGPS;
@@ -77,10 +77,7 @@ namespace FsConnectService {
     public bool com1Transmit;
     [SimVar(Name = "COM TRANSMIT:2")]
     public bool com2Transmit;
-    /// <summary>
-    /// The transponder code is requested in the Mhz unit, like the radio frequencies.
-    /// </summary>
-    [SimVar(Name = "TRANSPONDER CODE", UnitId = FsUnit.Mhz)]
+    [SimVar(Name = "TRANSPONDER CODE", UnitId = FsUnit.Bco16)]
     public double transponderCode;
   }
 

@@ -39,7 +39,7 @@ namespace CTrue.FsConnect
         AutopilotAirspeedHoldVar,
         AutopilotBackcourseOn,
         AutopilotApproachOn,
-        GpsTrueRequirementForFlightPlan,
+        AutopilotFlightDirectorActive,
         GpsFlightPlanFdActive,
         NavSelector
     }
@@ -53,6 +53,7 @@ namespace CTrue.FsConnect
         KilometersPerHour,
         FeetPerMinute,
         Mhz,
+        Bco16,
         Int32
     }
 

@@ -42,7 +42,7 @@ namespace FsConnectService.Tests
     public class ServiceTests : IClassFixture<ServiceFixture>
     {
         public const string User = @"""1"": { ""IsUserSim"": true, ""Title"": ""C172"", ""AtcModel"": ""C172"", ""PlaneLatitude"": 47.0, ""PlaneLongitude"": 8.0,
-            ""AutopilotAirspeedHoldVar"": 120, ""AutopilotVerticalHoldValue"": 700 }";
+            ""AutopilotAirspeedHoldVar"": 120, ""AutopilotVerticalHoldValue"": 700, ""AutopilotFlightDirectorActive"": true }";
         public const string AiInRange = @"""2"": { ""AtcModel"": ""A320"", ""PlaneLatitude"": 47.1, ""PlaneLongitude"": 8.0 }";
         public const string AiOutOfRange = @"""3"": { ""AtcModel"": ""B738"", ""PlaneLatitude"": 47.5, ""PlaneLongitude"": 8.0 }";
         public const string AiWithoutModel = @"""4"": { ""AtcModel"": """", ""PlaneLatitude"": 47.05, ""PlaneLongitude"": 8.0 }";
@@ -72,6 +72,7 @@ namespace FsConnectService.Tests
             Assert.Contains(@"""Title"":""C172"",""Latitude"":47.0", json);
             Assert.Contains(@"""verticalSpeedBug"":700.0", json);
             Assert.Contains(@"""airSpeed"":120.0", json);
+            Assert.Contains(@"""flightDirectOn"":true", json);
             Assert.EndsWith(@"""Nearby"":[{""Lat"":47.1,""Lon"":8.0,""Alt"":0.0,""Hdg"":0.0}]}", json);
         }
 
