@@ -47,7 +47,7 @@ namespace FsConnectService
                     var info = JsonSerializer.Deserialize<VersionInfo>(json, 
                         new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 
-                    bool hasUpdate = info.version > CurrentVersionCode ? true : false;
+                    bool hasUpdate = info.version > CurrentVersionCode;
                     return Ok(new { Available = hasUpdate});
                 }
             }
@@ -92,9 +92,9 @@ namespace FsConnectService
             }
 
             // 尝试将字符串 "LandingLightsToggle" 等解析为 Enum 类型 MyEvents
-            if (Enum.TryParse(request.Event, true, out MyEvents orbitEvent))
+            if (Enum.TryParse(request.Event, true, out MyEvents simEvent))
             {
-                MsfsManager.Instance.SendEvent(orbitEvent, request.Value);
+                MsfsManager.Instance.SendEvent(simEvent, request.Value);
                 return Ok($"{Locale.Get("Success")} {request.Event} (Value: {request.Value})");
             }
 
