@@ -187,8 +187,7 @@ namespace FsConnectService
                 // 2. 批量移除
                 foreach (var key in keysToRemove)
                 {
-                    AiPlaneInfo removedItem;
-                    AiObjectPool.TryRemove(key, out removedItem);
+                    AiObjectPool.TryRemove(key, out _);
                 }
             }
         }
