@@ -56,7 +56,7 @@ namespace FsConnectService
             Console.WriteLine(" [TIP] Keep this window open to maintain data connection.");
             Console.ResetColor();
 
-            // 2. 控制台打印访问信息
+            // 控制台打印访问信息
             Console.WriteLine("\nYour ip address:");
             
             bool foundIp = false;
