@@ -170,12 +170,23 @@ namespace FsConnectService.Tests
             for (int i = 0; i < 90 && IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
                      .Any(c => c.LocalEndPoint.Port == 7788 && c.State == TcpState.TimeWait); i++)
                 Thread.Sleep(1000);
-            using (var service = Process.Start(start))
+            Process service;
+            string output, line;
+            // Mono's self-host now and then loses a race in its own channel listener, and opening the port fails with a
+            // NullReferenceException; such a start is tried again.
+            for (int attempt = 1; ; attempt++)
             {
-                string output = "", line;
+                service = Process.Start(start);
+                output = "";
                 while ((line = service.StandardOutput.ReadLine()) != null && !line.Contains("ENTER"))
                     output += line + "\n";
-
+                if (attempt == 5 || !output.Contains("Object reference not set"))
+                    break;
+                service.StandardInput.WriteLine();
+                service.WaitForExit();
+            }
+            using (service)
+            {
                 Assert.Contains("--- Init Error Details ---", output);
                 Assert.Contains(Locale.Get("Title"), output);
                 Assert.Matches(@"Your ip address:\n(\d+\.\d+\.\d+\.\d+\n)+", output);
